@@ -37,6 +37,7 @@ namespace BringYourOwn
 					xExec.Arguments = string.Format("wlan add profile filename=\"{0}\"", xFile);
 
 					xExec.Execute();
+					File.Delete(xFile);
 				}
 			}
 			catch (Exception ex)

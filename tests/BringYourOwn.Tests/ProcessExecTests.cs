@@ -38,8 +38,7 @@ namespace SolsaNor.Tests
 			var xEvents = new List<string>();
 			var xArgs = Run(new ProcessExec("/bin/sh") { Arguments = "-c \"echo out; echo bad >&2\"" }, xEvents);
 
-			// Both streams share one ExecuteOutputArgs, so LastOutput may already hold the other stream's line.
-			Assert.Contains(xEvents, e => e.StartsWith("error "));
+			Assert.Contains("error bad", xEvents);
 			Assert.Equal(ProcessResult.Both, xArgs.Result);
 			Assert.Equal("bad", xArgs.Error.Trim());
 			Assert.Equal("out", xArgs.Output.Trim());

@@ -87,17 +87,20 @@ namespace SolsaNor.Tools
 
 			StandardError.Add(e.Data);
 
-			// One ExecuteOutputArgs instance is reused for both streams, so LastOutput holds
-			// whichever line arrived most recently.
-			_OutputArgs.LastOutput = e.Data;
+			// One ExecuteOutputArgs instance is reused for both streams; the lock keeps the other
+			// stream from changing LastOutput or writing Input while a handler runs.
+			lock (_OutputArgs)
+			{
+				_OutputArgs.LastOutput = e.Data;
 
-			if (OnStandardError != null)
-				OnStandardError(this, _OutputArgs);
+				if (OnStandardError != null)
+					OnStandardError(this, _OutputArgs);
 
-			// A handler may set Input on the shared args to answer the process; it is written
-			// after every later line too, until cleared.
-			if (!string.IsNullOrEmpty(_OutputArgs.Input))
-				_StandardInput.WriteLine(_OutputArgs.Input);
+				// A handler may set Input on the shared args to answer the process; it is written
+				// after every later line too, until cleared.
+				if (!string.IsNullOrEmpty(_OutputArgs.Input))
+					_StandardInput.WriteLine(_OutputArgs.Input);
+			}
 		}
 
 		private void dataReceivedOutput(object sender, DataReceivedEventArgs e)
@@ -110,13 +113,16 @@ namespace SolsaNor.Tools
 
 			StandardOutput.Add(e.Data);
 
-			_OutputArgs.LastOutput = e.Data;
+			lock (_OutputArgs)
+			{
+				_OutputArgs.LastOutput = e.Data;
 
-			if (OnStandardOutput != null)
-				OnStandardOutput(this, _OutputArgs);
+				if (OnStandardOutput != null)
+					OnStandardOutput(this, _OutputArgs);
 
-			if (!string.IsNullOrEmpty(_OutputArgs.Input))
-				_StandardInput.WriteLine(_OutputArgs.Input);
+				if (!string.IsNullOrEmpty(_OutputArgs.Input))
+					_StandardInput.WriteLine(_OutputArgs.Input);
+			}
 		}
 
 		/// <summary>
@@ -146,27 +152,28 @@ namespace SolsaNor.Tools
 			{
 				try
 				{
-					var xProcess = Process.GetProcessById(_Args.ProcessId);
-
-					if (AttachConsole((uint)xProcess.Id))
+					using (var xProcess = Process.GetProcessById(_Args.ProcessId))
 					{
-						//Disable Ctrl-C handling for our program
-						SetConsoleCtrlHandler(null, true);
-						// Process group 0 sends the event to every process sharing the attached
-						// console.
-						if (GenerateConsoleCtrlEvent((uint)method, 0))
+						if (AttachConsole((uint)xProcess.Id))
 						{
-							xProcess.WaitForExit();
-							xResult = true;
+							//Disable Ctrl-C handling for our program
+							SetConsoleCtrlHandler(null, true);
+							// Process group 0 sends the event to every process sharing the attached
+							// console.
+							if (GenerateConsoleCtrlEvent((uint)method, 0))
+							{
+								xProcess.WaitForExit();
+								xResult = true;
+							}
+
+							//Must wait here. If we don't and re-enable Ctrl-C
+							//handling below too fast, we might terminate ourselves.
+							FreeConsole();
+
+							//Re-enable Ctrl-C handling or any subsequently started
+							//programs will inherit the disabled state.
+							SetConsoleCtrlHandler(null, false);
 						}
-
-						//Must wait here. If we don't and re-enable Ctrl-C
-						//handling below too fast, we might terminate ourselves.
-						FreeConsole();
-
-						//Re-enable Ctrl-C handling or any subsequently started
-						//programs will inherit the disabled state.
-						SetConsoleCtrlHandler(null, false);
 					}
 				}
 				catch (Exception x)
@@ -284,8 +291,8 @@ namespace SolsaNor.Tools
 		{
 			if (_Args != null)
 			{
-				var xProcess = Process.GetProcessById(_Args.ProcessId);
-				xProcess.Kill();
+				using (var xProcess = Process.GetProcessById(_Args.ProcessId))
+					xProcess.Kill();
 			}
 		}
 		#endregion Public Methods
