@@ -51,9 +51,8 @@ namespace BringYourOwn
 			// Throws if the entry assembly has no AssemblyTitleAttribute, since index 0 of an
 			// empty array is read.
 			var xTitleAttribute = (AssemblyTitleAttribute)Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), true)[0];
-			var xTitle = xTitleAttribute.Title;
 
-			return MessageBox.Show(Message, xTitle, Buttons, Icon);
+			return MessageBox.Show(Message, xTitleAttribute.Title, Buttons, Icon);
 		}
 
 		private static void OnError(object sender, ExecuteErrorArgs e)
